@@ -37,6 +37,14 @@ namespace CodeCollaboratorClient
         }
 
         /// <summary>
+        /// Returns null when the repository has no branch of that name.
+        /// </summary>
+        internal static BranchInfo GetBranchInfo(RepositoryInfo repInfo, string branchName)
+        {
+            return CmConnection.Get().GetItemHandler(repInfo.Server).GetBranchInfo(repInfo.Id, branchName);
+        }
+
+        /// <summary>
         /// Diffs the branch's parent changeset against the branch head, so every change made on the
         /// branch is included.
         /// </summary>

@@ -65,7 +65,7 @@ namespace CodeCollaboratorClient
         /// Throws for the first failed result, naming the command at the same index; a result with
         /// no matching command is reported as unknown.
         /// </summary>
-        static void ProcessErrors(CommandResult[] results, params Command[] commands)
+        internal static void ProcessErrors(CommandResult[] results, params Command[] commands)
         {
             for (int i = 0; i < results.Length; ++i)
             {
