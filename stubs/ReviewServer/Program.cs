@@ -14,8 +14,9 @@ for (int i = 0; i + 1 < args.Length; i += 2)
 {
     if (args[i] == "--data")
         dataDir = args[i + 1];
+    string[] user = args[i + 1].Split(':', 2);
     if (args[i] == "--user")
-        passwords[args[i + 1].Split(':')[0]] = args[i + 1].Split(':', 2)[1];
+        passwords[user[0]] = user[1];
 }
 string contentDir = Directory.CreateDirectory(Path.Combine(dataDir, "content")).FullName;
 
