@@ -66,8 +66,6 @@ namespace CodeCollaboratorClient
 
         internal static List<ClientDiff> GetChangesetDifferences(RepositoryInfo repInfo, long srcCsetId, long dstCsetId)
         {
-            IItemHandler itemHandler = CmConnection.Get().GetItemHandler(repInfo.Server);
-
             return GetBaseCommands().DiffChangeset(repInfo, srcCsetId, dstCsetId);
         }
 
